@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
+using Lornevia.CommonAndInterfaces.Utility;
 
 namespace Lornevia.SensorIoManagement.PortSetup 
 {
@@ -138,7 +139,11 @@ namespace Lornevia.SensorIoManagement.PortSetup
 		}
 
 		private void buttonHelp_Click(object sender, System.EventArgs e)
-		{		
+		{
+			// The picker has no help manager of its own; the owning BaseForm's is used.
+			BaseForm owner = Owner as BaseForm;
+			if(owner != null && owner.HelpManager != null)
+				owner.HelpManager.ShowHelp(this, ((Button)sender).Tag.ToString());
 		}
 	}
 }

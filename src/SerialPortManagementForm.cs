@@ -661,6 +661,29 @@ namespace Lornevia.SensorIoManagement.PortSetup
 
 		private void UpdateLanPortStatus()
 		{
+			string[] addresses = null;
+
+			// While the IP address list is not valid, addresses stays null, so every row is marked
+			// red.
+			if(availableIpAddresses.IsValid())
+				addresses = availableIpAddresses.GetValue().Split(new Char[]{','});
+
+			// Column 1 holds the Local IP reported by the port proxy.
+			foreach(GLItem item in glacialListLanPorts.Items)
+			{
+				Color baseColor;
+				if(addresses != null && Array.IndexOf(addresses, item.SubItems[1].Text) >= 0)
+					baseColor = Color.PaleGreen;
+				else
+					baseColor = Color.IndianRed;
+
+				for (int j=0; j<item.SubItems.Count;j++)
+				{
+					item.SubItems[j].BackColor = baseColor;
+				}
+			}
+
+			buttonRemoveLanPort.Enabled = (glacialListLanPorts.Items.Count > 0);
 		}
 
 		private void UpdateSensorAllocation()
@@ -1023,6 +1046,8 @@ namespace Lornevia.SensorIoManagement.PortSetup
 
 			if(args.changeType == ParameterProxy.ChangeType.ParameterDeleted)
 				return;
+
+			UpdateLanPortStatus();
 		}
 		#endregion
 
