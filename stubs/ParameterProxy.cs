@@ -27,7 +27,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
 
 		public string DataSource;
 		public object Server;
-		internal ParameterProxySet Set;
+		internal ParameterProxySet ProxySet;
 
 		private string path;
 		private object value;
@@ -94,8 +94,8 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
 			args.parameterValue = value;
 			if (ValueChangeEvent != null)
 				ValueChangeEvent(this, args);
-			if (Set != null)
-				Set.OnDelivered();
+			if (ProxySet != null)
+				ProxySet.OnDelivered();
 		}
 
 		/// <summary>Turns what the server holds into this proxy's value type.</summary>
@@ -114,8 +114,8 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
 		{
 			pending = !Equals(v, value);
 			staged = pending ? v : null;
-			if (Set != null)
-				Set.OnStateChanged();
+			if (ProxySet != null)
+				ProxySet.OnStateChanged();
 		}
 
 		internal bool HasChanges
@@ -264,7 +264,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
 		public void Add(ParameterProxy proxy)
 		{
 			proxy.Server = server;
-			proxy.Set = this;
+			proxy.ProxySet = this;
 			parameters.Add(proxy);
 		}
 

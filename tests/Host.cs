@@ -15,7 +15,8 @@ namespace PortSetup.Tests
 {
 	/// <summary>
 	/// Joins the forms as the example host does: the parameter server stand-in loaded with the
-	/// sample values (later lines override), the integrator, and the UI loop pumped on this thread.
+	/// sample values, the integrator, and the UI loop pumped on this thread. Each "path=value" line
+	/// given overrides the sample; a bare path drops it.
 	/// </summary>
 	sealed class Host : IDisposable
 	{
@@ -27,10 +28,15 @@ namespace PortSetup.Tests
 		public Host(params string[] lines)
 		{
 			SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-			string sample = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "parameters.txt");
-			Server = new MemoryParameterServer(File.ReadAllLines(sample).Concat(lines));
+			string sample = File("parameters.txt");
+			Server = new MemoryParameterServer(System.IO.File.ReadAllLines(sample).Where(l => !lines.Contains(l.Split('=')[0])).Concat(lines));
 			Integrator = new HostIntegrator(Server, new ConsoleHelpManager());
 			Console.SetOut(output);
+		}
+
+		public static string File(string name)
+		{
+			return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
 		}
 
 		/// <summary>What the server stand-in and the help stand-in printed, one line each.</summary>
