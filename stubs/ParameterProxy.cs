@@ -51,7 +51,6 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
 		/// <summary>Reads the server once, then keeps the value current until Terminate.</summary>
 		public void Subscribe()
 		{
-			Terminate();
 			IParameterServer server = (IParameterServer)Server;
 			SynchronizationContext context = SynchronizationContext.Current;
 			int current = generation;
