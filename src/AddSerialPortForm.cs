@@ -12,7 +12,7 @@ namespace Lornevia.SensorIoManagement.PortSetup
 	public class AddSerialPortForm : System.Windows.Forms.Form
 	{
 		/// <summary>
-		/// Set only by OK; stays null when the dialog is cancelled.
+		/// Set only by OK; stays null when the dialog is cancelled or nothing is selected.
 		/// </summary>
 		public string selectedPort;
 
@@ -127,7 +127,8 @@ namespace Lornevia.SensorIoManagement.PortSetup
 		#endregion
 		private void buttonOK_Click(object sender, System.EventArgs e)
 		{
-			selectedPort = listBoxComPorts.SelectedItem.ToString(); 
+			if (listBoxComPorts.SelectedItem != null)
+				selectedPort = listBoxComPorts.SelectedItem.ToString(); 
 			DialogResult = System.Windows.Forms.DialogResult.OK;
 			Close();
 		}

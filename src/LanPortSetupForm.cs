@@ -400,6 +400,7 @@ namespace Lornevia.SensorIoManagement.PortSetup
 			string str = args.parameterValue.ToString();
 			string[] stringArray = str.Split(',');
 
+			comboBoxLocalIP.Items.Clear();
 			foreach (string ip in stringArray)
 			{
 				comboBoxLocalIP.Items.Add(ip);

@@ -125,8 +125,6 @@ namespace Lornevia.SensorIoManagement.PortSetup
             {
                 // found something exotic - convert name to Windows COM name
 
-                found = true;
-
                 try
                 {
                     for (int i = COMpos + 4; i < name.Length; i++)

@@ -513,8 +513,8 @@ namespace Lornevia.SensorIoManagement.PortSetup
 		}
 
 		/// <summary>
-		/// Port proxies are released before the set is terminated, and the lists are cleared so no
-		/// released proxy stays reachable.
+		/// Port and sensor proxies are released before the set is terminated, and the lists are
+		/// cleared so no released proxy stays reachable.
 		/// </summary>
 		private void TerminateParameters()
 		{
@@ -532,7 +532,14 @@ namespace Lornevia.SensorIoManagement.PortSetup
 			}
 			lanPorts.Clear();
 
-			//3) Remove ParameterSet subscriptions
+			//3) Remove subscriptions for sensors
+			foreach (SensorProxy sensor in sensors)
+			{
+				sensor.ReleaseServices();
+			}
+			sensors.Clear();
+
+			//4) Remove ParameterSet subscriptions
 			paramSet.StateChanged  -= new ParameterProxySet.StateChangeEventHandler(this.ParameterSetStateChanged);
 			paramSet.Terminate();
 		}
@@ -757,10 +764,9 @@ namespace Lornevia.SensorIoManagement.PortSetup
 				return;
 
 			string[] ports = null;
-			if(args.parameterValue != null)
+			if(args.parameterValue != null && args.parameterValue.ToString().Length > 0)
 			{
-				// Split of an empty string returns one empty element, so the rebuild branch below
-				// runs for any non-null value. The else branch runs only when the value is null.
+				// An empty value is no port at all, so it takes the else branch like a null value.
 				ports = args.parameterValue.ToString().Split(new Char[]{','});
 			}
 
@@ -797,6 +803,8 @@ namespace Lornevia.SensorIoManagement.PortSetup
 
 				// Update button statuses
 				UpdateSerialPortStatus();
+				// The sensor proxies do not fire again, so the new rows get their sensors here.
+				UpdateSensorAllocation();
 			}
 			else
 			{
@@ -840,7 +848,7 @@ namespace Lornevia.SensorIoManagement.PortSetup
 				return;
 
 			string[] ports = null;
-			if(args.parameterValue != null)
+			if(args.parameterValue != null && args.parameterValue.ToString().Length > 0)
 			{
 				ports = args.parameterValue.ToString().Split(new Char[]{','});
 			}
@@ -875,6 +883,7 @@ namespace Lornevia.SensorIoManagement.PortSetup
 					proxy.ParameterChanged += new LanPortProxy.ParameterChangeEventHandler(LanPortProxyChanged);
 					lanPorts.Add(proxy);
 				}
+				UpdateSensorAllocation();
 			}
 			else
 			{
@@ -902,7 +911,7 @@ namespace Lornevia.SensorIoManagement.PortSetup
 				return;
 
 			string[] mys = null;
-			if(args.parameterValue != null)
+			if(args.parameterValue != null && args.parameterValue.ToString().Length > 0)
 			{
 				mys = args.parameterValue.ToString().Split(new Char[]{','});
 			}
@@ -949,6 +958,9 @@ namespace Lornevia.SensorIoManagement.PortSetup
 			// themselves. Rows are found by name because sorting makes row order independent of
 			// proxy order.
 			LanPortProxy proxy = (LanPortProxy) sender;
+			// A change queued before the proxy was released finds its values gone.
+			if(!lanPorts.Contains(proxy))
+				return;
 
 			foreach(GLItem itm in glacialListLanPorts.Items)
 			{
@@ -976,6 +988,9 @@ namespace Lornevia.SensorIoManagement.PortSetup
 			}
 
 			SerialPortProxy proxy = (SerialPortProxy) sender;
+			// A change queued before the proxy was released finds its values gone.
+			if(!serialPorts.Contains(proxy))
+				return;
 
 			foreach(GLItem itm in glacialListSerialPorts.Items)
 			{
@@ -1099,6 +1114,7 @@ namespace Lornevia.SensorIoManagement.PortSetup
 						// yes some interface was returned as description
 						CreatePort(addPortForm.selectedPort);
 					}
+					addPortForm.Dispose();
 				}
 			}
 		}
@@ -1143,6 +1159,7 @@ namespace Lornevia.SensorIoManagement.PortSetup
 					// Opened modally, so this form waits until setup is closed.
 					SerialPortSetupForm setupForm = new SerialPortSetupForm(port,serverApplicationPrefix,Integrator);
 					setupForm.ShowDialog();
+					setupForm.Dispose();
 				}
 			}
 		}
@@ -1219,6 +1236,7 @@ namespace Lornevia.SensorIoManagement.PortSetup
 				{
 					LanPortSetupForm setupForm = new LanPortSetupForm(port,serverApplicationPrefix,Integrator,true,true,null);
 					setupForm.ShowDialog();
+					setupForm.Dispose();
 				}
 			}
 		}

@@ -184,10 +184,15 @@ namespace Lornevia.SensorIoManagement.PortSetup
         /// detected name is deleted by entry name. A detected name that matches no PortNo is
         /// created. Example: PortNo values COM1 and COM3 with COM1 and COM4 detected delete the
         /// COM3 entry and create COM4. Matching is exact and case-sensitive, and all deletes are
-        /// sent before any create.
+        /// sent before any create. Nothing is sent until a scan has listed the ports it found.
         /// </summary>
         protected override bool AcceptChanges()
         {
+            if (detectedComPorts.Count == 0)
+            {
+                return false;
+            }
+
             // First check for ports that has been removed, i.e. no longer available on this system
             // and interfaces points and remove those outdated parameters
             ArrayList portsToRemove = new ArrayList();
@@ -383,11 +388,14 @@ namespace Lornevia.SensorIoManagement.PortSetup
 
         /// <summary>
         /// Collects native ports from Win32_SerialPort and USB adapters from Win32_PnPEntity, then
-        /// enables Apply if the lists differ in either direction. Any exception ends the scan with
-        /// only a debug log entry, and ports found before it stay listed.
+        /// enables Apply if the lists differ in either direction. The names are collected on this
+        /// thread and handed to the UI thread, which owns the controls and the lists, only when the
+        /// scan has ended and found a port. Any exception ends the scan with only a debug log
+        /// entry, and nothing of it is listed.
         /// </summary>
         private void SerialPortSearchThread()
         {
+            ArrayList foundComPorts = new ArrayList();
             try
             {
                 // Query system for serial ports
@@ -396,8 +404,7 @@ namespace Lornevia.SensorIoManagement.PortSetup
                 // Run the query and iterate through the results        
                 foreach (ManagementObject o in mc.GetInstances())
                 {
-                    detectedComPorts.Add(o["DeviceID"].ToString());
-                    listBoxDetectedComPorts.Items.Add(o["DeviceID"].ToString());
+                    foundComPorts.Add(o["DeviceID"].ToString());
                 }
 
                 ManagementClass mcUsbPorts = new ManagementClass("Win32_PnPEntity");
@@ -407,10 +414,10 @@ namespace Lornevia.SensorIoManagement.PortSetup
                 {
                     string DeviceID = o["DeviceID"].ToString();
                     // Only USB-enumerated devices of this one device class count as serial
-                    // adapters.
+                    // adapters. A device without a driver has no class.
                     if (DeviceID.StartsWith("USB"))
                     {
-                        string deviceType = o["ClassGuid"].ToString();
+                        string deviceType = Convert.ToString(o["ClassGuid"]);
                         if (deviceType == "{4D36E978-E325-11CE-BFC1-08002BE10318}")
                         {
                             string name = o["Name"].ToString();
@@ -430,51 +437,59 @@ namespace Lornevia.SensorIoManagement.PortSetup
                                     }
                                     newDeviceId += name[i];
                                 }
-                                detectedComPorts.Add(newDeviceId);
-                                listBoxDetectedComPorts.Items.Add(newDeviceId);
+                                foundComPorts.Add(newDeviceId);
                             }
                         }
                     }
                 }
 
-                // Enable APPLY button when serial ports currently in use are different from serial ports detected
-                foreach (string serialPortDetected in detectedComPorts)
+                if (foundComPorts.Count > 0)
                 {
-                    // Apply is only ever enabled here, never disabled. It signals that
-                    // AcceptChanges would create something (this loop) or delete something (next
-                    // loop).
-                    bool present = false;
-                    foreach (SerialPortNoParameter param in paramSetPorts.Parameters)
+                    Invoke((MethodInvoker)delegate
                     {
-                        if (serialPortDetected == param.GetValue())
-                        {
-                            present = true;
-                            break;
-                        }
-                    }
-                    if (present == false)
-                    {
-                        ButtonApply.Enabled = true;
-                    }
-                }
+                        detectedComPorts.AddRange(foundComPorts);
+                        listBoxDetectedComPorts.Items.AddRange(foundComPorts.ToArray());
 
-                // Also enable APPLY button if we are going to remove ports.
-                // I.e. there exist ports on the system not included in the detected list
-                foreach (SerialPortNoParameter param in paramSetPorts.Parameters)
-                {
-                    bool present = false;
-                    foreach (string serialPortDetected in detectedComPorts)
-                    {
-                        if (serialPortDetected == param.GetValue())
+                        // Enable APPLY button when serial ports currently in use are different from serial ports detected
+                        foreach (string serialPortDetected in detectedComPorts)
                         {
-                            present = true;
-                            break;
+                            // Apply is only ever enabled here, never disabled. It signals that
+                            // AcceptChanges would create something (this loop) or delete something (next
+                            // loop).
+                            bool present = false;
+                            foreach (SerialPortNoParameter param in paramSetPorts.Parameters)
+                            {
+                                if (serialPortDetected == param.GetValue())
+                                {
+                                    present = true;
+                                    break;
+                                }
+                            }
+                            if (present == false)
+                            {
+                                ButtonApply.Enabled = true;
+                            }
                         }
-                    }
-                    if (present == false)
-                    {
-                        ButtonApply.Enabled = true;
-                    }
+
+                        // Also enable APPLY button if we are going to remove ports.
+                        // I.e. there exist ports on the system not included in the detected list
+                        foreach (SerialPortNoParameter param in paramSetPorts.Parameters)
+                        {
+                            bool present = false;
+                            foreach (string serialPortDetected in detectedComPorts)
+                            {
+                                if (serialPortDetected == param.GetValue())
+                                {
+                                    present = true;
+                                    break;
+                                }
+                            }
+                            if (present == false)
+                            {
+                                ButtonApply.Enabled = true;
+                            }
+                        }
+                    });
                 }
             }
             catch (Exception e)

@@ -267,11 +267,12 @@ namespace Lornevia.SensorIoManagement.PortSetup
         }
 
         /// <summary>
-        /// The initial value is skipped, so only later PortNo changes update the label.
+        /// The initial value and each later PortNo change update the label; a deleted PortNo
+        /// leaves it as it is.
         /// </summary>
         public void PortNoChanged(Object sender, ParameterProxy.ValueChangeEventArgs args)
         {
-            if (args.changeType == ParameterProxy.ChangeType.InitialValue)
+            if (args.changeType == ParameterProxy.ChangeType.ParameterDeleted)
             {
                 return;
             }

@@ -53,6 +53,19 @@ namespace PortSetup.Tests
 				Assert.Equal(new[] { "Serial 2", "COM5", "4800", "7", "Even", "Raw", "-" }, Cells(Rows(form, "glacialListSerialPorts")[1]));
 				Assert.Equal(new[] { "Lan Port 1", "127.0.0.1", "5000", "127.0.0.2", "5001", "UDP", "Echo Sounder" }, Cells(Rows(form, "glacialListLanPorts")[0]));
 				Assert.Equal(new[] { "Lan Port 2", "127.0.0.9", "6000", "127.0.0.3", "6001", "TCP", "-" }, Cells(Rows(form, "glacialListLanPorts")[1]));
+
+				// A republished list keeps the sensors of its rows.
+				GLItem before = Rows(form, "glacialListSerialPorts")[0];
+				host.Server.Write("Local", "SensorIOControl/HWPortManager/AvailableSerialPorts", "Serial 1,Serial 2");
+				Host.Pump(() => Rows(form, "glacialListSerialPorts")[0] != before && Cells(Rows(form, "glacialListSerialPorts")[0])[1] == "COM1");
+				Assert.Equal("Gyro", Cells(Rows(form, "glacialListSerialPorts")[0])[6]);
+
+				// Once closed, the window follows no sensor.
+				GLItem serial1 = Rows(form, "glacialListSerialPorts")[0];
+				form.Close();
+				host.Server.Write("Local", "SensorIOControl/Sensors/Gyro/PortNo", "Serial 2");
+				Application.DoEvents();
+				Assert.Equal("Gyro", Cells(serial1)[6]);
 			}
 		}
 
@@ -74,6 +87,13 @@ namespace PortSetup.Tests
 
 				Assert.Equal(new object[] { "COM2", "COM3" }, offered);
 				Assert.Equal(Prefix + "Execute_CreateSerialPort=COM3", host.Output.Single());
+
+				// OK with nothing to pick returns no port.
+				AddSerialPortForm empty = new AddSerialPortForm(new System.Collections.ArrayList());
+				empty.Show();
+				Host.Click(empty, "buttonOK");
+				Assert.Equal(DialogResult.OK, empty.DialogResult);
+				Assert.Null(empty.selectedPort);
 			}
 		}
 
@@ -155,6 +175,13 @@ namespace PortSetup.Tests
 				Host.Pump(() => Rows(form, "glacialListSerialPorts")[1].SubItems[0].BackColor == Color.PaleGreen);
 
 				Assert.False(Host.Find<Button>(form, "buttonAddSerialPort").Enabled);
+			}
+			// An empty entry list: no row, and every COM resource free to add.
+			using (Host host = new Host("SensorIOControl/HWPortManager/AvailableSerialPorts="))
+			{
+				SerialPortManagementForm form = host.Start(new SerialPortManagementForm());
+				Host.Pump(() => Host.Find<Button>(form, "buttonAddSerialPort").Enabled);
+				Assert.Empty(Rows(form, "glacialListSerialPorts"));
 			}
 		}
 

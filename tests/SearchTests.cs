@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Management.Instrumentation;
+using System.Threading;
 using System.Windows.Forms;
 using Lornevia.SensorIoManagement.PortSetup;
 using Xunit;
@@ -19,12 +20,24 @@ namespace PortSetup.Tests
 			{
 				SerialPortSearchForm form = host.Start(new SerialPortSearchForm());
 				Button apply = Host.Find<Button>(form, "ButtonApply");
+				int enabledOn = 0;
+				apply.EnabledChanged += delegate { enabledOn = Thread.CurrentThread.ManagedThreadId; };
 				Host.Pump(() => apply.Enabled);
+				Assert.Equal(Thread.CurrentThread.ManagedThreadId, enabledOn);
 				Assert.Equal(new object[] { "Serial 1 (COM1)", "Serial 2 (COM5)" }, Host.Find<ListBox>(form, "listBoxExistingPorts").Items.Cast<object>());
 				Assert.Equal(new object[] { "COM1", "COM7" }, Host.Find<ListBox>(form, "listBoxDetectedComPorts").Items.Cast<object>());
 
 				apply.PerformClick();
 				Assert.Equal(new[] { "[Local] SensorIOControl/HWPortManager/Execute_DeleteSerialPort=Serial 2", "[Local] SensorIOControl/HWPortManager/Execute_CreateSerialPort=COM7" }, host.Output);
+			}
+			// A scan that found nothing deletes nothing.
+			StandInSettings.DevicesFile = null;
+			using (Host host = new Host())
+			{
+				SerialPortSearchForm form = host.Start(new SerialPortSearchForm());
+				Host.Pump(() => Host.Find<ListBox>(form, "listBoxExistingPorts").Items.Count == 2);
+				Host.Click(form, "ButtonOk");
+				Assert.Empty(host.Output);
 			}
 		}
 
