@@ -25,6 +25,7 @@ namespace PortSetup.Tests
 				Host.Pump(() => apply.Enabled);
 				Assert.Equal(Thread.CurrentThread.ManagedThreadId, enabledOn);
 				Assert.Equal(new object[] { "Serial 1 (COM1)", "Serial 2 (COM5)" }, Host.Find<ListBox>(form, "listBoxExistingPorts").Items.Cast<object>());
+				// The sample's driverless USB device, which has no class, is passed over.
 				Assert.Equal(new object[] { "COM1", "COM7" }, Host.Find<ListBox>(form, "listBoxDetectedComPorts").Items.Cast<object>());
 
 				apply.PerformClick();
