@@ -27,8 +27,8 @@ namespace Lornevia.SensorIoManagement.PortSetup
 		{
 			try
 			{
-                ManagementClass _classModelSerialAssemblies = new ManagementClass("Win32_SerialPort");
-                foreach (ManagementObject instance in _classModelSerialAssemblies.GetInstances())
+                ManagementClass serialPortClass = new ManagementClass("Win32_SerialPort");
+                foreach (ManagementObject instance in serialPortClass.GetInstances())
                 {
                     // DeviceID of Win32_SerialPort is the port name, e.g. "COM1".
                     installedSerialPorts.Add(instance["DeviceID"].ToString());
@@ -48,10 +48,10 @@ namespace Lornevia.SensorIoManagement.PortSetup
                     {
                         if (obj != null)
                         {
-                            object tmp0 = obj["ClassGuid"];
-                            if (tmp0 != null)
+                            object classGuid = obj["ClassGuid"];
+                            if (classGuid != null)
                             {
-                                string className = tmp0.ToString();
+                                string className = classGuid.ToString();
                                 // Upper-cased so that the letter case of the GUID string does not
                                 // matter.
                                 if (!String.IsNullOrEmpty(className) &&
