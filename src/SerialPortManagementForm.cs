@@ -526,9 +526,9 @@ namespace Lornevia.SensorIoManagement.PortSetup
 			serialPorts.Clear();
 
 			//2) Remove subscriptions for Lan ports
-			foreach (LanPortProxy serialPort in lanPorts)
+			foreach (LanPortProxy lanPort in lanPorts)
 			{
-				serialPort.ReleaseServices();
+				lanPort.ReleaseServices();
 			}
 			lanPorts.Clear();
 
@@ -857,9 +857,9 @@ namespace Lornevia.SensorIoManagement.PortSetup
 			if(ports != null && ports.Length > 0)
 			{
 				// Release old LanPortProxies
-				foreach (LanPortProxy serialPort in lanPorts)
+				foreach (LanPortProxy lanPort in lanPorts)
 				{
-					serialPort.ReleaseServices();
+					lanPort.ReleaseServices();
 				}
 				lanPorts.Clear();
 
@@ -888,9 +888,9 @@ namespace Lornevia.SensorIoManagement.PortSetup
 			else
 			{
 				// Release old LanPortProxies
-				foreach (LanPortProxy serialPort in lanPorts)
+				foreach (LanPortProxy lanPort in lanPorts)
 				{
-					serialPort.ReleaseServices();
+					lanPort.ReleaseServices();
 				}
 				lanPorts.Clear();
 
@@ -910,14 +910,14 @@ namespace Lornevia.SensorIoManagement.PortSetup
 			if(args.changeType == ParameterProxy.ChangeType.ParameterDeleted)
 				return;
 
-			string[] mys = null;
+			string[] sensorNames = null;
 			if(args.parameterValue != null && args.parameterValue.ToString().Length > 0)
 			{
-				mys = args.parameterValue.ToString().Split(new Char[]{','});
+				sensorNames = args.parameterValue.ToString().Split(new Char[]{','});
 			}
 
 			// readjust listview subscriptions and items to the existing data
-			if(mys != null && mys.Length > 0)
+			if(sensorNames != null && sensorNames.Length > 0)
 			{
 				// Release old SensorProxies
 				foreach (SensorProxy sproxy in sensors)
@@ -927,10 +927,10 @@ namespace Lornevia.SensorIoManagement.PortSetup
 				sensors.Clear();
 
 				// Adjust to new environment
-				foreach(string my in mys)
+				foreach(string sensorName in sensorNames)
 				{
 					// Add SensorProxy objects
-					SensorProxy proxy = new SensorProxy(ParameterServer,my,serverApplicationPrefix);
+					SensorProxy proxy = new SensorProxy(ParameterServer,sensorName,serverApplicationPrefix);
 					proxy.ParameterChanged += new SensorProxy.ParameterChangeEventHandler(SensorProxyChanged);
 					sensors.Add(proxy);
 				}
