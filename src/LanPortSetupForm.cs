@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Lornevia.CommonAndInterfaces.Utility;
 using Lornevia.CommonAndInterfaces.Utility.Parameter.User;
 using Lornevia.CommonAndInterfaces.Interop.Parameter2;
-using L = Lornevia.CommonAndInterfaces.Interop.HelpManagement;
 using Lornevia.CommonAndInterfaces.Interop.HelpManagement;
 
 namespace Lornevia.SensorIoManagement.PortSetup 
@@ -40,7 +39,7 @@ namespace Lornevia.SensorIoManagement.PortSetup
 		ParameterProxySet paramSet;
 
 		// The help manager
-		L.IHelpMgr helpManager;
+		IHelpMgr helpManager;
 
 		private System.Windows.Forms.NumericUpDown numericUpDownLocalPort;
 		private System.Windows.Forms.Label labelLocalPort;
@@ -133,7 +132,7 @@ namespace Lornevia.SensorIoManagement.PortSetup
 			// The as casts yield null for a missing service. A null helpManager is handled in
 			// buttonHelp_Click.
 			IParameterServer parameterServer = serviceLocator.LocateService(typeof(IParameterServer)) as IParameterServer;
-			helpManager =  serviceLocator.LocateService(typeof(L.IHelpMgr)) as L.IHelpMgr;
+			helpManager =  serviceLocator.LocateService(typeof(IHelpMgr)) as IHelpMgr;
 
 			// Must run after InitializeComponent, since Attach binds controls created there.
 			InitializeParameters(port, serverApplication, parameterServer, secondSource);
