@@ -384,8 +384,7 @@ namespace Lornevia.SensorIoManagement.PortSetup
 		/// </summary>
 		private void GetIPValue()
 		{
-			string NewIPAddress = ipAddressUserControl1.IpAddress;
-			remoteIP.SetValue(NewIPAddress);
+			remoteIP.SetValue(ipAddressUserControl1.IpAddress);
 		}
 		
 		private void TerminateParameters()
