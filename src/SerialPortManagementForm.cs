@@ -1327,8 +1327,7 @@ namespace Lornevia.SensorIoManagement.PortSetup
 			{
 				if(paramSet.IsValid())
 				{
-					EventArgs eventArgs = new EventArgs();
-					ParameterChanged(this, eventArgs);
+					ParameterChanged(this, new EventArgs());
 				}
 			}
 		}
@@ -1413,8 +1412,7 @@ namespace Lornevia.SensorIoManagement.PortSetup
 			{
 				if(paramSet.IsValid())
 				{
-					EventArgs eventArgs = new EventArgs();
-					ParameterChanged(this, eventArgs);
+					ParameterChanged(this, new EventArgs());
 				}
 			}
 		}
@@ -1467,8 +1465,7 @@ namespace Lornevia.SensorIoManagement.PortSetup
 			{
 				if(paramSet.IsValid())
 				{
-					EventArgs eventArgs = new EventArgs();
-					ParameterChanged(this, eventArgs);
+					ParameterChanged(this, new EventArgs());
 				}
 			}
 		}
