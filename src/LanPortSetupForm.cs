@@ -395,11 +395,10 @@ namespace Lornevia.SensorIoManagement.PortSetup
 
 		public void AvailableIPAddressesChanged(object sender, ParameterProxy.ValueChangeEventArgs args)
 		{
-			string str = args.parameterValue.ToString();
-			string[] stringArray = str.Split(',');
+			string[] addresses = args.parameterValue.ToString().Split(',');
 
 			comboBoxLocalIP.Items.Clear();
-			foreach (string ip in stringArray)
+			foreach (string ip in addresses)
 			{
 				comboBoxLocalIP.Items.Add(ip);
 			}
